@@ -23,7 +23,11 @@ namespace TaleWorlds.CampaignSystem
         public ItemRosterElement this[int index] => slots[index];
         public ItemObject GetItemAtIndex(int index) => slots[index].EquipmentElement.Item;
         private int IndexOf(ItemObject item) => slots.FindIndex(e => e.EquipmentElement.Item == item);
-        public int GetItemNumber(ItemObject item) => IndexOf(item) < 0 ? 0 : slots[IndexOf(item)].Amount;
+        public int GetItemNumber(ItemObject item)
+        {
+            int index = IndexOf(item);
+            return index < 0 ? 0 : slots[index].Amount;
+        }
 
         public void AddToCounts(ItemObject item, int number)
         {
