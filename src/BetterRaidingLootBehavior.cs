@@ -1,6 +1,7 @@
 using HarmonyLib;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
@@ -34,14 +35,14 @@ namespace BetterRaidingLoot
         }
 
         /// <summary>
-        /// The extra rosters are not saved, so the looted amounts are applied to the real stock
-        /// before each save.
+        /// The extra rosters are not saved, so the looted amounts of raids that have ended are
+        /// applied to the real stock before each save. A raid still running is applied when it ends.
         /// </summary>
         private void OnBeforeSave()
         {
-            foreach (KeyValuePair<Settlement, ItemRoster> entry in village_rosters)
+            foreach (KeyValuePair<Settlement, ItemRoster> entry in village_rosters.ToList())
             {
-                applyLootResultToMarket(entry.Key);
+                RaidStopped(entry.Key);
             }
         }
 

@@ -143,7 +143,18 @@ public class JobTests
             village.Party.MapEvent = null;
         }
         CampaignEvents.OnBeforeSaveEvent.Invoke();
+        CampaignEvents.OnBeforeSaveEvent.Invoke();
         Assert.Equal(new[] { 1, 1 }, stocks.Select(stock => stock.GetItemNumber(Grain)));
+        // A raid still running at a save leaves its market alone; its loot comes off once, when it ends.
+        Settlement raided = VillageWith((Grain, 10));
+        ItemRoster real = raided.ItemRoster;
+        MapEvent raid = Raid(raided);
+        raided.ItemRoster.AddToCounts(Grain, -9);
+        CampaignEvents.OnBeforeSaveEvent.Invoke();
+        Assert.Equal(new[] { 10, 6 }, new[] { real, raided.ItemRoster }.Select(roster => roster.GetItemNumber(Grain)));
+        raided.Party.MapEvent = null;
+        CampaignEvents.RaidCompletedEvent.Invoke(BattleSideEnum.Attacker, raid);
+        Assert.Equal(1, real.GetItemNumber(Grain));
     }
 
     [Fact]
