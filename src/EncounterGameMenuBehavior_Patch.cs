@@ -9,7 +9,7 @@ namespace BetterRaidingLoot
     // we need call our code when player stop pillaging in a village
 
     [HarmonyPatch(typeof(EncounterGameMenuBehavior), "game_menu_encounter_leave_on_consequence")]
-    public class PlayerTownVisitCampaignBehavior_Patch
+    public class EncounterGameMenuBehavior_Patch
     {
         static void Postfix()
         {
