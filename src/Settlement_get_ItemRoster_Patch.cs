@@ -1,4 +1,3 @@
-using BetterRaidingLoot;
 using HarmonyLib;
 using System;
 using System.Windows.Forms;
@@ -12,7 +11,7 @@ namespace BetterRaidingLoot
         static void Postfix(Settlement __instance, ref ItemRoster __result)
         {
             // Swaps in the extra roster only while a raid is actually in progress.
-            if ((__instance.IsUnderRaid && (!__instance.IsVillage || __instance.Village.VillageState == Village.VillageStates.BeingRaided)))
+            if (__instance.IsUnderRaid && (!__instance.IsVillage || __instance.Village.VillageState == Village.VillageStates.BeingRaided))
             {
                 if (BetterRaidingLootBehavior.village_rosters.ContainsKey(__instance))
                 {

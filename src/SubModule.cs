@@ -22,7 +22,7 @@ namespace BetterRaidingLoot
             catch (Exception ex)
             {
                 MessageBox.Show("Couldn't apply Harmony due to: " + ex.FlattenException());
-            };
+            }
         }
 
         protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
