@@ -10,12 +10,12 @@ using Xunit;
 // The game's events are static: the module is loaded and its behaviour registered once per run.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class BetterRaidingLootTests
 {
     static readonly ItemObject Grain = Good(DefaultItemCategories.Grain), Tools = Good(DefaultItemCategories.Tools),
         Wood = Good(DefaultItemCategories.Wood), Unlisted = Good(new ItemCategory("unlisted"));
 
-    static JobTests()
+    static BetterRaidingLootTests()
     {
         MBSubModuleBase module = new SubModule();
         module.OnSubModuleLoad();
@@ -132,7 +132,7 @@ public class JobTests
     }
 
     [Fact]
-    public void SavingTakesTheLootOffTheRealStockOfEveryVillageWithARoster()
+    public void SavingTakesTheLootOffTheRealStockOfEveryVillageWhoseRaidHasEnded()
     {
         Settlement[] villages = { VillageWith((Grain, 10)), VillageWith((Grain, 10)) };
         ItemRoster[] stocks = villages.Select(village => village.ItemRoster).ToArray();
